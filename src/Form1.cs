@@ -698,6 +698,7 @@ namespace XmlViewer
         /// <returns></returns>
         private string convertDeviceDpiRatioToHtml(string html)
         {
+#if NET
             if (Application.HighDpiMode == HighDpiMode.PerMonitorV2
                 && tabControl1.DeviceDpi != 96)
             {
@@ -706,6 +707,7 @@ namespace XmlViewer
                 // 出力するHTMLのpt、pxの部分を正規表現で抜き出し、計算式を作る
                 html = Regex.Replace(html, @"font-size[\t ]*:([0-9\.]+)(pt|px)", "font-size:calc($1$2 / " + ratioDpi + ")");
             }
+#endif
             return html;
         }
 
@@ -1306,7 +1308,9 @@ namespace XmlViewer
                 Application.EnableVisualStyles();
                 // The process runs DPI-unaware with GDI scaling, so Application.HighDpiMode is not
                 // PerMonitorV2 here.
+#if NET
                 Application.SetHighDpiMode(HighDpiMode.DpiUnawareGdiScaled);
+#endif
                 Application.Run(new Form1(xmlFilePath));
                 return;
             }
@@ -1371,7 +1375,7 @@ namespace XmlViewer
                             var currentApp = Application.OpenForms;
                             if (currentApp.Count > 0)
                             {
-                                ((Form1)currentApp[0]).Command(argument.Split(";"));
+                                ((Form1)currentApp[0]).Command(argument.Split(';'));
                             }
                             // Checks the flag again after each message, so clearing _execution
                             // stops the server once the current message is handled.
