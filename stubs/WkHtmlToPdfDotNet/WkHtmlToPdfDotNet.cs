@@ -110,16 +110,14 @@ namespace WkHtmlToPdfDotNet
             {
                 UseShellExecute = false,
                 RedirectStandardError = true,
-                RedirectStandardOutput = true,
             };
             using (Process process = Process.Start(info))
             {
-                string output = process.StandardOutput.ReadToEndAsync().Result;
                 string error = process.StandardError.ReadToEnd();
                 process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
-                    throw new InvalidOperationException("wkhtmltopdf failed (" + process.ExitCode + "): " + error + output);
+                    throw new InvalidOperationException("wkhtmltopdf failed (" + process.ExitCode + "): " + error);
                 }
             }
         }
