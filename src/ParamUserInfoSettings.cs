@@ -26,6 +26,8 @@ namespace XmlViewer
         public PdfFileName PdfFileName { get; set; }
         public PdfFileSaveDirectory PdfFileSaveDirectory { get; set; }
 
+        private static readonly XmlSerializer serializer = new XmlSerializer(typeof(ParamUserInfoSettings));
+
         private static string settingsFilePath
         {
             get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "XmlViewer", "settings.xml"); }
@@ -42,7 +44,7 @@ namespace XmlViewer
             }
             using (FileStream stream = File.OpenRead(settingsFilePath))
             {
-                ParamUserInfoSettings saved = (ParamUserInfoSettings)new XmlSerializer(typeof(ParamUserInfoSettings)).Deserialize(stream);
+                ParamUserInfoSettings saved = (ParamUserInfoSettings)serializer.Deserialize(stream);
                 PdfFileSaveConfirm = saved.PdfFileSaveConfirm;
                 PdfFileName = saved.PdfFileName;
                 PdfFileSaveDirectory = saved.PdfFileSaveDirectory;
@@ -57,7 +59,7 @@ namespace XmlViewer
             Directory.CreateDirectory(Path.GetDirectoryName(settingsFilePath));
             using (FileStream stream = File.Create(settingsFilePath))
             {
-                new XmlSerializer(typeof(ParamUserInfoSettings)).Serialize(stream, this);
+                serializer.Serialize(stream, this);
             }
         }
     }

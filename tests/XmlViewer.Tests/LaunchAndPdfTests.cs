@@ -77,8 +77,9 @@ public class LaunchAndPdfTests
         Assert.Equal(new[] { "PDFファイルを保存しました。" }, savePdf(xml, PdfFileSaveDirectory.BeforeDir, "", DialogResult.OK));
         string pdf = Path.ChangeExtension(xml, ".pdf");
         Assert.StartsWith("%PDF", File.ReadAllText(pdf));
-        Assert.Contains("Notice of Premium 2026", pdfText(pdf));
-        Assert.Contains("June: 17040", pdfText(pdf));
+        string text = pdfText(pdf);
+        Assert.Contains("Notice of Premium 2026", text);
+        Assert.Contains("June: 17040", text);
     }
 
     [Fact]
