@@ -8,12 +8,12 @@
         <script>alert('script');</script>
       </head>
       <body onload="alert('onload')">
-        <h1><xsl:value-of select="title"/></h1>
+        <h1 onfocusin="alert('onfocusin')"><xsl:value-of select="title"/></h1>
         <p><xsl:value-of select="to"/></p>
         <xsl:for-each select="records/record">
           <p><xsl:value-of select="month"/>: <xsl:value-of select="amount"/> 円</p>
         </xsl:for-each>
-        <p><a href="{link}">お問い合わせ</a></p>
+        <p><a href="{link}">お問い合わせ</a> <a href="javascript:alert('link')">印刷</a></p>
       </body>
     </html>
   </xsl:template>

@@ -101,6 +101,7 @@ namespace XmlViewer
             // このフォームの初期化画面サイズの設定
             // 
             this.WindowState = FormWindowState.Maximized;
+            this.KeyPreview = true;
             this.KeyDown += new KeyEventHandler(Form_KeyDown);
             this.AutoScaleMode = AutoScaleMode.Dpi;
             // The size used when the window is restored from maximized.
@@ -487,17 +488,16 @@ namespace XmlViewer
                 }
             }
             // onイベント除去
-            string[] eventAttrs = { "onafterprint", "onbeforeprint", "onbeforeonload", "onblur", "onerror", "onfocus", "onhaschange", "onload", "onmessage", "onoffline", "ononline", "onpagehide", "onpageshow", "onpopstate", "onredo", "onresize", "onstorage", "onundo", "onunload", "onblur", "onchange", "oncontextmenu", "onfocus", "onformchange", "onforminput", "oninput", "oninvalid", "onreset", "onselect", "onsubmit", "onkeydown", "onkeypress", "onkeyup", "onclick", "ondblclick", "ondrag", "ondragend", "ondragenter", "ondragleave", "ondragover", "ondragstart", "ondrop", "onmousedown", "onmousemove", "onmouseout", "onmouseover", "onmouseup", "onmousewheel", "onscroll", "onabort", "oncanplay", "oncanplaythrough", "ondurationchange", "onemptied", "onended", "onerror", "onloadeddata", "onloadedmetadata", "onloadstart", "onpause", "onplay", "onplaying", "onprogress", "onratechange", "onreadystatechange", "onseeked", "onseeking", "onstalled", "onsuspend", "ontimeupdate", "onvolumechange", "onwaiting" };
-            // Removes each listed handler attribute from every element. A name listed twice finds
-            // nothing on its second pass.
-            foreach (string eventAttr in eventAttrs)
+            // Removes every attribute named on*, and every attribute whose value, with entities
+            // decoded and spaces and control characters dropped, is a javascript: or vbscript: URL.
+            foreach (HtmlNode n in doc.DocumentNode.Descendants())
             {
-                HtmlNodeCollection node = doc.DocumentNode.SelectNodes("//*[@" + eventAttr + "]");
-                if (node != null)
+                foreach (HtmlAttribute attr in n.Attributes.ToList())
                 {
-                    foreach (HtmlNode n in node)
+                    string value = new string(HtmlEntity.DeEntitize(attr.Value ?? "").Where(c => c > ' ').ToArray()).ToLowerInvariant();
+                    if (attr.Name.StartsWith("on", StringComparison.OrdinalIgnoreCase) || value.StartsWith("javascript:") || value.StartsWith("vbscript:"))
                     {
-                        n.Attributes.Remove(eventAttr);
+                        attr.Remove();
                     }
                 }
             }
@@ -676,7 +676,7 @@ namespace XmlViewer
         private string getListXslFilePath()
         {
             string xmlFilePath = getSelectedWebBrowser().xmlFilePath;
-            return System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets", "list_xml", System.IO.Path.GetFileNameWithoutExtension(xmlFilePath) + ".xsl");
+            return System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets", "list_xml", System.IO.Path.GetFileName(getXslFilePath(xmlFilePath) ?? ""));
         }
 
         /// <summary>
@@ -1209,8 +1209,8 @@ namespace XmlViewer
         /// <param name="e"></param>
         private void tabControl1_DrawItem(object sender, DrawItemEventArgs e)
         {
-            // The icon is loaded from disk on every draw. The selected tab draws it at
-            // right-22/top+4, the others at right-17/top+3.
+            // The icon is loaded from disk on every draw and disposed after it. The selected tab
+            // draws it at right-22/top+4, the others at right-17/top+3.
             Icon icon = new Icon(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets", "close.ico"));
             if (e.Index == tabControl1.SelectedIndex)
             {
@@ -1222,6 +1222,7 @@ namespace XmlViewer
                 e.Graphics.DrawIcon(icon, new Rectangle(e.Bounds.Right - 17, e.Bounds.Top + 3, 16, 16));
                 e.Graphics.DrawString(tabControl1.TabPages[e.Index].Text, e.Font, Brushes.Black, e.Bounds.Left + 2, e.Bounds.Top + 3);
             }
+            icon.Dispose();
             e.DrawFocusRectangle();
         }
 
@@ -1235,9 +1236,9 @@ namespace XmlViewer
             for (int i = 0; i < tabControl1.TabPages.Count; i++)
             {
                 Rectangle rect = tabControl1.GetTabRect(i);
-                // The hit area is 16×16 at right-17, top+4 for every tab. For example, a tab with
-                // Right=200 and Top=2 reacts to x 183..198, y 6..21.
-                Rectangle rect2 = new Rectangle(rect.Right - 17, rect.Top + 4, 16, 16);
+                // The hit area is the 16×16 square where tabControl1_DrawItem draws the icon. For
+                // example, an unselected tab with Right=200 and Top=2 reacts to x 183..198, y 5..20.
+                Rectangle rect2 = i == tabControl1.SelectedIndex ? new Rectangle(rect.Right - 22, rect.Top + 4, 16, 16) : new Rectangle(rect.Right - 17, rect.Top + 3, 16, 16);
                 if (rect2.Contains(e.Location))
                 {
                     delTab(i);
@@ -1297,7 +1298,7 @@ namespace XmlViewer
                 if (!ownsMutex)
                 {
                     // 二重起動していたため新たに開くのではなく、開いたファイルを追加する
-                    ArgumentPipeClient(_APPID, cmds).Wait();
+                    ArgumentPipeClient(_APPID, cmds.Take(2).ToArray()).Wait();
                     return;
                 }
 
@@ -1341,8 +1342,8 @@ namespace XmlViewer
             // cmds[1]はファイルパス
             this.Invoke(() =>
             {
-                // args is the sender's command line split on ';', so index 1 is the file path and
-                // index 0 is the sender's executable.
+                // args is the sender's command line split at its first ';', so index 1 is the file
+                // path and index 0 is the sender's executable.
                 string xmlFilePath = args[1];
                 addNewTab(xmlFilePath);
             });
@@ -1375,7 +1376,7 @@ namespace XmlViewer
                             var currentApp = Application.OpenForms;
                             if (currentApp.Count > 0)
                             {
-                                ((Form1)currentApp[0]).Command(argument.Split(';'));
+                                ((Form1)currentApp[0]).Command(argument.Split(new[] { ';' }, 2));
                             }
                             // Checks the flag again after each message, so clearing _execution
                             // stops the server once the current message is handled.
@@ -1398,8 +1399,8 @@ namespace XmlViewer
                     client.Connect();
 
                     var stream = new StreamString(client);
-                    // The receiving side splits on ';' and opens element 1, so cmds[0] (this
-                    // executable) and cmds[1] (the file) must stay first and second. For example,
+                    // The receiving side splits at the first ';' and opens element 1, so cmds[0]
+                    // (this executable) and cmds[1] (the file) must stay first and second. For example,
                     // "viewer.exe;C:\docs\a.xml" arrives as ["viewer.exe", "C:\docs\a.xml"].
                     var joinArgs = string.Join(";", args);
                     stream.WriteString(joinArgs);

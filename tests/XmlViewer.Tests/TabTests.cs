@@ -52,10 +52,13 @@ public class TabTests
     [Fact]
     public void ListViewButtonTogglesBetweenTheListAndTheDocument()
     {
-        using (var form = new Form1(Ui.Example("notice.xml")))
+        // The list stylesheet is found by the name of the document's stylesheet, not the XML file's.
+        string xml = Path.Combine(Path.GetDirectoryName(Ui.Example("notice.xml")), "premium 2026.xml");
+        File.Move(Path.Combine(Path.GetDirectoryName(xml), "notice.xml"), xml);
+        using (var form = new Form1(xml))
         {
             ToolStripButton listViewButton = Ui.Get<ToolStripButton>(form, "listViewButton");
-            listViewButton.PerformClick();
+            Assert.Empty(Ui.Answer(DialogResult.OK, () => listViewButton.PerformClick()));
             Assert.Contains("<td>June</td>", Ui.Browser(form).orgHtml);
             Assert.Equal("通知書表示に戻す", listViewButton.Text);
             listViewButton.PerformClick();

@@ -14,6 +14,7 @@ public class ViewTests
             Assert.Contains("<h1>Notice of Premium 2026</h1>", html);
             Assert.DoesNotContain("<script", html);
             Assert.DoesNotContain("onload", html);
+            Assert.DoesNotContain("alert", html);
             Assert.Contains("target=\"_blank\"", html);
             Assert.Contains("試用版</div>", html);
             Assert.Contains("content='IE=11'", html);
