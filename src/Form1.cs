@@ -477,14 +477,14 @@ namespace XmlViewer
             HtmlAgilityPack.HtmlDocument doc = new HtmlAgilityPack.HtmlDocument();
             doc.LoadHtml(html);
             // scriptタグ除去
-            HtmlNodeCollection hcollection = doc.DocumentNode.SelectNodes("//script");
+            HtmlNodeCollection scriptNodes = doc.DocumentNode.SelectNodes("//script");
             // HtmlAgilityPack's SelectNodes returns null rather than an empty collection when
             // nothing matches, hence the null checks.
-            if (hcollection != null)
+            if (scriptNodes != null)
             {
-                foreach (HtmlNode h in hcollection)
+                foreach (HtmlNode script in scriptNodes)
                 {
-                    h.Remove();
+                    script.Remove();
                 }
             }
             // onイベント除去
@@ -538,8 +538,8 @@ namespace XmlViewer
             {
                 // Appended to head so the IE-based WebBrowser control renders in IE11 mode. With
                 // no head element, the meta is not added.
-                HtmlNode trialNode = HtmlNode.CreateNode("<meta http-equiv='X-UA-Compatible' content='IE=11'>");
-                headNode.AppendChild(trialNode);
+                HtmlNode metaNode = HtmlNode.CreateNode("<meta http-equiv='X-UA-Compatible' content='IE=11'>");
+                headNode.AppendChild(metaNode);
             }
             html = doc.DocumentNode.WriteTo();
             return html;
@@ -570,8 +570,8 @@ namespace XmlViewer
         {
             for (int i = 0; i < tabControl1.Controls.Count; i++)
             {
-                CustomWebBrowser tempBrowser = (CustomWebBrowser)tabControl1.TabPages[i].Controls[0];
-                if (xmlFilePath == tempBrowser.xmlFilePath)
+                CustomWebBrowser webBrowser = (CustomWebBrowser)tabControl1.TabPages[i].Controls[0];
+                if (xmlFilePath == webBrowser.xmlFilePath)
                 {
                     return i;
                 }
@@ -592,12 +592,12 @@ namespace XmlViewer
             Match m = Regex.Match(xmlFile, "<\\?\\s*xml-stylesheet.*href=\"(.+\\.xsl)\".*\\?>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (m.Success)
             {
-                string xslFileTemp = m.Groups[1].Value;
+                string xslHref = m.Groups[1].Value;
                 //http:やhttps:でパスが始まっているか確認
                 Uri? uriResult;
                 // Only http and https URLs are fetched. Any other href falls through to
                 // Path.Combine, which returns the href unchanged when it is already a rooted path.
-                bool isHttpOrHttpsFilepath = Uri.TryCreate(xslFileTemp, UriKind.Absolute, out uriResult) && (uriResult.Scheme == Uri.UriSchemeHttp || uriResult.Scheme == Uri.UriSchemeHttps);
+                bool isHttpOrHttpsFilepath = Uri.TryCreate(xslHref, UriKind.Absolute, out uriResult) && (uriResult.Scheme == Uri.UriSchemeHttp || uriResult.Scheme == Uri.UriSchemeHttps);
                 if (isHttpOrHttpsFilepath)
                 {
                     try
@@ -605,9 +605,9 @@ namespace XmlViewer
                         // A synchronous wait on the UI thread, so the window stalls until the
                         // request finishes or HttpClient's timeout expires. Any failure or
                         // non-success status returns null, and the file is then shown as raw XML.
-                        if (_httpClient.GetAsync(xslFileTemp).Result.IsSuccessStatusCode)
+                        if (_httpClient.GetAsync(xslHref).Result.IsSuccessStatusCode)
                         {
-                            return xslFileTemp;
+                            return xslHref;
                         }
                     }
                     catch (Exception)
@@ -617,14 +617,14 @@ namespace XmlViewer
                 }
                 // A relative href is resolved against the folder of the XML file, not the working
                 // directory.
-                string xslfilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(xmlFilePath), xslFileTemp);
-                if (!System.IO.File.Exists(xslfilePath))
+                string xslFilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(xmlFilePath), xslHref);
+                if (!System.IO.File.Exists(xslFilePath))
                 {
                     return null;
                 }
                 else
                 {
-                    return xslfilePath;
+                    return xslFilePath;
                 }
             }
             return null;
@@ -1238,8 +1238,8 @@ namespace XmlViewer
                 Rectangle rect = tabControl1.GetTabRect(i);
                 // The hit area is the 16×16 square where tabControl1_DrawItem draws the icon. For
                 // example, an unselected tab with Right=200 and Top=2 reacts to x 183..198, y 5..20.
-                Rectangle rect2 = i == tabControl1.SelectedIndex ? new Rectangle(rect.Right - 22, rect.Top + 4, 16, 16) : new Rectangle(rect.Right - 17, rect.Top + 3, 16, 16);
-                if (rect2.Contains(e.Location))
+                Rectangle closeIconRect = i == tabControl1.SelectedIndex ? new Rectangle(rect.Right - 22, rect.Top + 4, 16, 16) : new Rectangle(rect.Right - 17, rect.Top + 3, 16, 16);
+                if (closeIconRect.Contains(e.Location))
                 {
                     delTab(i);
                     return;
@@ -1373,10 +1373,10 @@ namespace XmlViewer
                             // main Form1, because any Form2 window is opened later. A message that
                             // arrives before Application.Run shows the form finds no open form and
                             // is dropped.
-                            var currentApp = Application.OpenForms;
-                            if (currentApp.Count > 0)
+                            var openForms = Application.OpenForms;
+                            if (openForms.Count > 0)
                             {
-                                ((Form1)currentApp[0]).Command(argument.Split(new[] { ';' }, 2));
+                                ((Form1)openForms[0]).Command(argument.Split(new[] { ';' }, 2));
                             }
                             // Checks the flag again after each message, so clearing _execution
                             // stops the server once the current message is handled.
