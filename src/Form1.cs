@@ -415,7 +415,7 @@ namespace XmlViewer
         {
             if (MessageBox.Show("タブを削除しますか？", "確認", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
-                ((WebBrowser)tabControl1.TabPages[tabIndex].Controls[0]).Dispose();
+                tabControl1.TabPages[tabIndex].Controls[0].Dispose();
                 tabControl1.TabPages.RemoveAt(tabIndex);
 
                 if (!isExistTab())
@@ -541,8 +541,7 @@ namespace XmlViewer
                 HtmlNode metaNode = HtmlNode.CreateNode("<meta http-equiv='X-UA-Compatible' content='IE=11'>");
                 headNode.AppendChild(metaNode);
             }
-            html = doc.DocumentNode.WriteTo();
-            return html;
+            return doc.DocumentNode.WriteTo();
         }
 
         /// <summary>
@@ -732,7 +731,7 @@ namespace XmlViewer
                 xslt.Load(xslFilePath, settings, null);
                 //変換
                 var writer = new StringWriter();
-                xslt.Transform(xmlFilePath, null, (TextWriter)writer);
+                xslt.Transform(xmlFilePath, null, writer);
                 string html = writer.ToString();
                 writer.Close();
                 //JavaScriptを削除
@@ -1255,7 +1254,7 @@ namespace XmlViewer
         private void Form_KeyDown(object sender, KeyEventArgs e)
         {
             // Matches Ctrl+P exactly; Ctrl+Shift+P or Ctrl+Alt+P do not print.
-            if ((Int32)(e.KeyData) == (Int32)(Keys.Control | Keys.P))
+            if (e.KeyData == (Keys.Control | Keys.P))
             {
                 getSelectedWebBrowser().ShowPrintDialog();
             }
@@ -1344,8 +1343,7 @@ namespace XmlViewer
             {
                 // args is the sender's command line split at its first ';', so index 1 is the file
                 // path and index 0 is the sender's executable.
-                string xmlFilePath = args[1];
-                addNewTab(xmlFilePath);
+                addNewTab(args[1]);
             });
         }
 
@@ -1392,7 +1390,7 @@ namespace XmlViewer
         {
             return Task.Run(() =>
             {
-                using (var client = new NamedPipeClientStream(".", pipeName, System.IO.Pipes.PipeDirection.InOut, PipeOptions.None, TokenImpersonationLevel.Impersonation))
+                using (var client = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.None, TokenImpersonationLevel.Impersonation))
                 {
                     // Connect() has no timeout. It waits until the single server pipe instance is
                     // free, so launches made at the same moment are served one after another.
@@ -1402,8 +1400,7 @@ namespace XmlViewer
                     // The receiving side splits at the first ';' and opens element 1, so cmds[0]
                     // (this executable) and cmds[1] (the file) must stay first and second. For example,
                     // "viewer.exe;C:\docs\a.xml" arrives as ["viewer.exe", "C:\docs\a.xml"].
-                    var joinArgs = string.Join(";", args);
-                    stream.WriteString(joinArgs);
+                    stream.WriteString(string.Join(";", args));
                 }
             });
         }
