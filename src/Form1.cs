@@ -1208,21 +1208,33 @@ namespace XmlViewer
         /// <param name="e"></param>
         private void tabControl1_DrawItem(object sender, DrawItemEventArgs e)
         {
-            // The icon is loaded from disk on every draw and disposed after it. The selected tab
-            // draws it at right-22/top+4, the others at right-17/top+3.
+            // The icon is loaded from disk on every draw and disposed after it.
             Icon icon = new Icon(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets", "close.ico"));
             if (e.Index == tabControl1.SelectedIndex)
             {
-                e.Graphics.DrawIcon(icon, new Rectangle(e.Bounds.Right - 22, e.Bounds.Top + 4, 16, 16));
+                e.Graphics.DrawIcon(icon, getCloseIconRect(e.Bounds, true));
                 e.Graphics.DrawString(tabControl1.TabPages[e.Index].Text, e.Font, Brushes.Black, e.Bounds.Left + 5, e.Bounds.Top + 4);
             }
             else
             {
-                e.Graphics.DrawIcon(icon, new Rectangle(e.Bounds.Right - 17, e.Bounds.Top + 3, 16, 16));
+                e.Graphics.DrawIcon(icon, getCloseIconRect(e.Bounds, false));
                 e.Graphics.DrawString(tabControl1.TabPages[e.Index].Text, e.Font, Brushes.Black, e.Bounds.Left + 2, e.Bounds.Top + 3);
             }
             icon.Dispose();
             e.DrawFocusRectangle();
+        }
+
+        /// <summary>
+        /// タブの×ボタンの位置を返すメソッド（描画と押下で共通）
+        /// </summary>
+        /// <param name="tabRect"></param>
+        /// <param name="isSelected"></param>
+        /// <returns></returns>
+        private Rectangle getCloseIconRect(Rectangle tabRect, bool isSelected)
+        {
+            // 16×16: the selected tab at right-22/top+4, the others at right-17/top+3. For example,
+            // an unselected tab with Right=200 and Top=2 reacts to x 183..198, y 5..20.
+            return isSelected ? new Rectangle(tabRect.Right - 22, tabRect.Top + 4, 16, 16) : new Rectangle(tabRect.Right - 17, tabRect.Top + 3, 16, 16);
         }
 
         /// <summary>
@@ -1235,9 +1247,8 @@ namespace XmlViewer
             for (int i = 0; i < tabControl1.TabPages.Count; i++)
             {
                 Rectangle rect = tabControl1.GetTabRect(i);
-                // The hit area is the 16×16 square where tabControl1_DrawItem draws the icon. For
-                // example, an unselected tab with Right=200 and Top=2 reacts to x 183..198, y 5..20.
-                Rectangle closeIconRect = i == tabControl1.SelectedIndex ? new Rectangle(rect.Right - 22, rect.Top + 4, 16, 16) : new Rectangle(rect.Right - 17, rect.Top + 3, 16, 16);
+                // The hit area is the square where tabControl1_DrawItem draws the icon.
+                Rectangle closeIconRect = getCloseIconRect(rect, i == tabControl1.SelectedIndex);
                 if (closeIconRect.Contains(e.Location))
                 {
                     delTab(i);
